@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Office.Tools.Excel.Extensions;
 using Office = Microsoft.Office.Core;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.ComponentModel;
@@ -94,11 +93,12 @@ namespace MoreExcel
                 // is written before this handler returns.
                 Globals.ThisAddIn.MainContext.Send((state) =>
                 {
-                    Excel.Range rg = Globals.ThisAddIn.Application.InputBox("调整楼栋可见区域，按ALT+回车可以换行，右键删除换行", "调整楼栋可见性区域", the_first_value,
+                    // With Type 2 the typed text comes back, or false when cancelled.
+                    object rg = Globals.ThisAddIn.Application.InputBox("调整楼栋可见区域，按ALT+回车可以换行，右键删除换行", "调整楼栋可见性区域", the_first_value,
                          Type: 2);
-                    if (rg != null && rg.Value != null)
+                    if (rg is string)
                     {
-                        editbox.Value = rg.Value.ToString();
+                        editbox.Value = rg;
                     }
                 }, null);
             }

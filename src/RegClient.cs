@@ -32,6 +32,17 @@ namespace MoreExcel
         #endregion
         #region consts
 
+        /// <summary>
+        /// The server root, e.g. http://127.0.0.1:8090, from the MOREEXCEL_SERVER setting; every
+        /// address below is sent to it. Unset, the addresses stay as written.
+        /// </summary>
+        private static readonly string ServerRoot = Environment.GetEnvironmentVariable("MOREEXCEL_SERVER");
+
+        private static string AtServer(string uri)
+        {
+            return string.IsNullOrEmpty(ServerRoot) ? uri : ServerRoot.TrimEnd('/') + uri.Substring(uri.IndexOf('/', uri.IndexOf("//") + 2));
+        }
+
         const string UriRegisterCode = "https://sheetserver.example/erp/cooladmin/call/registration/getcode/";
         const string UriRegisterCompany = "https://sheetserver.example/erp/cooladmin/call/registration/now/";
         const string UriActivateUser = "https://sheetserver.example/erp/cooladmin/call/activate/";
@@ -55,9 +66,9 @@ namespace MoreExcel
         #endregion
 
         #region helping
-        public static string URI_HELPONLINE = "http://www.sheetserver.example/portfoliotype/moreexcel/";
-        public static string URI_GROUPPAGE = "https://sheetserver.example/admin/login/";
-        public static string URI_SHARE = "https://sheetserver.example/erp/cooladmin/table/share/{0}/";
+        public static string URI_HELPONLINE = AtServer("http://www.sheetserver.example/portfoliotype/moreexcel/");
+        public static string URI_GROUPPAGE = AtServer("https://sheetserver.example/admin/login/");
+        public static string URI_SHARE = AtServer("https://sheetserver.example/erp/cooladmin/table/share/{0}/");
         #endregion
         #region privates
         /// <summary>
@@ -143,7 +154,7 @@ namespace MoreExcel
         {
             return new RestClient()
             {
-                BaseUrl = new Uri(url),
+                BaseUrl = new Uri(AtServer(url)),
                 CookieContainer = RegCookie.MainCookie,
             };
         }

@@ -253,9 +253,7 @@ namespace MoreExcel
                                             range.Value[Type.Missing] = item["v"].ToObject<object[,]>();
                                             break;
                                         case Newtonsoft.Json.Linq.JTokenType.Float:
-                                            // JSON floats are narrowed to Single here, so values
-                                            // that need double precision lose digits.
-                                            range.Value[Type.Missing] = item["v"].ToObject<Single>();
+                                            range.Value[Type.Missing] = item["v"].ToObject<double>();
                                             break;
                                         case Newtonsoft.Json.Linq.JTokenType.Integer:
                                             range.Value[Type.Missing] = item["v"].ToObject<Int64>();
@@ -356,10 +354,8 @@ namespace MoreExcel
             {
                 this.Protect(false);
             }
-            // MAXV is written as a number here, but GetLogVersion reads it back through a string
-            // cast. GetSheetProperty returns an empty string when that cast fails, and that makes
-            // the version read as 0.
-            UpdateSheetProperty(ws, MAXV, result.Item2);
+            // MAXV is stored as text, as GetLogVersion reads it back through a string cast.
+            UpdateSheetProperty(ws, MAXV, result.Item2.ToString());
 
             this.Protect(true);
             Globals.ThisAddIn.Application.Interactive = true;

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.VisualStudio.Tools.Applications.Runtime;
+using MoreExcel.abs;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace MoreExcel.Tests
+{
+    [CollectionDefinition("addin", DisableParallelization = true)]
+    public class AddInCollection
+    {
+    }
+
+    /// <summary>
+    /// The replacement server and one UI thread shared by all tests; each test starts the add-in
+    /// afresh in the stand-in Excel, as the example host does. Modal dialogs are answered by
+    /// Answers (else OK or Yes), and their texts kept in Messages.
+    /// </summary>
+    public static class Harness
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "moreexcel-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly List<string> Messages = new List<string>();
+        public static readonly Queue<Action<Form>> Answers = new Queue<Action<Form>>();
+        public static readonly string Server;
+        private static readonly Control ui;
+        private static Excel.Application current;
+
+        static Harness()
+        {
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            Server = "http://127.0.0.1:" + port;
+            Environment.SetEnvironmentVariable("MOREEXCEL_SERVER", Server);
+            var main = Type.GetType("Program, SheetServer").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString() } })) { IsBackground = true }.Start();
+            var ready = new ManualResetEvent(false);
+            Control made = null;
+            var thread = new Thread(() =>
+            {
+                made = new Control();
+                var unused = made.Handle;
+                var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) => AnswerDialogs();
+                timer.Start();
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            ui = made;
+            WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, false);
+        }
+
+        private static void AnswerDialogs()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+            {
+                var text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                if (text != null) Messages.Add((string)text.GetValue(form));
+                if (Answers.Count > 0) Answers.Dequeue()(form);
+                else form.DialogResult = form.GetType().Name == "MessageBoxForm" && form.Controls.OfType<Button>().Any(b => b.Text.Contains("Yes")) ? DialogResult.Yes : DialogResult.OK;
+            }
+        }
+
+        public static void Ui(Action action) => ui.Invoke(action);
+
+        public static T Ui<T>(Func<T> func) => (T)ui.Invoke(func);
+
+        public static void WaitFor(Func<bool> condition, bool onUi = true)
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                if (onUi ? Ui(condition) : condition()) return;
+                Thread.Sleep(50);
+            }
+            Assert.True(false, "timed out");
+        }
+
+        public static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+
+        public static void Call(object owner, string method, params object[] args) =>
+            owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, args);
+
+        public static MoreExcelRibbon Ribbon => Globals.Ribbons.MoreExcelRibbon;
+
+        /// <summary>
+        /// Opens the workbook files (created in Root when missing) and loads the add-in as the
+        /// host does; signed in as user when given, else signed out. Waits for the sheet match.
+        /// </summary>
+        public static Excel.Application Start(string user = null, params string[] books)
+        {
+            if (user == null) Ui(RegCookie.Clear);
+            var excel = Ui(() =>
+            {
+                current?.Window.Close();
+                typeof(Globals).GetField("_ThisRibbonCollection", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                Messages.Clear();
+                var app = new Excel.Application();
+                foreach (string book in books)
+                {
+                    string file = Path.Combine(Root, book);
+                    if (File.Exists(file)) app.Workbooks.Open(file);
+                    else app.Workbooks.Add().SaveAs(file);
+                }
+                app.Window.Show();
+                AddInRuntime.Load(typeof(ThisAddIn).Assembly, app);
+                return current = app;
+            });
+            if (user != null && !Ui(() => Globals.ThisAddIn.BLogin)) SignIn(user, Password(user));
+            Settle();
+            return excel;
+        }
+
+        public static string Password(string user) => user == "张三" ? "zhang123" : user == "李四" ? "li123" : "wang123";
+
+        /// <summary>Signs in through the login dialog's own handler; true when it closed signed in.</summary>
+        public static bool SignIn(string user, string pwd, string group = "demo")
+        {
+            return Ui(() =>
+            {
+                var win = new MoreExcel.cmp.EhLoginWin();
+                Field<TextBox>(win, "tb_group").Text = group;
+                Field<TextBox>(win, "tb_username").Text = user;
+                Field<TextBox>(win, "tb_pwd").Text = pwd;
+                Call(win, "btn_login_Click", win, EventArgs.Empty);
+                return win.DialogResult == DialogResult.OK;
+            });
+        }
+
+        /// <summary>Lets the matching threads finish and their results reach the UI thread.</summary>
+        public static void Settle()
+        {
+            Thread.Sleep(400);
+            Ui(() => { });
+        }
+
+        /// <summary>Makes the active sheet a synced table through the sync settings pane, with the given editable areas by user name.</summary>
+        public static RegWorksheet Register(Excel.Application excel, string pwd, params string[] userAreas)
+        {
+            var pane = Ui(() => new EhTemplateControl());
+            Ui(() =>
+            {
+                excel.Window.Controls.Add(pane);
+                pane.LoadContent();
+            });
+            var grid = Ui(() => Field<DataGridView>(pane, "tb_userrights"));
+            WaitFor(() => grid.Rows.Count > 0);
+            Ui(() =>
+            {
+                Field<TextBox>(pane, "tb_tbpwd").Text = pwd;
+                for (int i = 0; i < userAreas.Length; i += 2)
+                {
+                    var row = grid.Rows.Cast<DataGridViewRow>().First(r => ((RegAccount)r.DataBoundItem).Name == userAreas[i]);
+                    row.Cells["ColVisible"].Value = true;
+                    row.Cells["ColEdit"].Value = userAreas[i + 1];
+                }
+                Call(pane, "btn_save_Click", pane, EventArgs.Empty);
+                excel.Window.Controls.Remove(pane);
+            });
+            return Ui(() => Globals.ThisAddIn.CurrentSheet);
+        }
+    }
+
+    /// <summary>Another user of the group, talking to the server directly.</summary>
+    public class Peer
+    {
+        private readonly CookieContainer cookies = new CookieContainer();
+
+        public Peer(string user)
+        {
+            Post("call/activate", null, "group", "demo", "username", user, "pwd", Harness.Password(user));
+        }
+
+        public string Post(string route, string wsid, params string[] form)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Harness.Server + "/erp/cooladmin/" + route + "/");
+            request.Method = "POST";
+            request.CookieContainer = cookies;
+            if (wsid != null) request.Headers["wsid"] = wsid;
+            var body = new StringBuilder();
+            for (int i = 0; i < form.Length; i += 2) body.Append((i > 0 ? "&" : "") + form[i] + "=" + Uri.EscapeDataString(form[i + 1]));
+            request.ContentType = wsid != null && form.Length == 1 ? "application/json" : "application/x-www-form-urlencoded";
+            byte[] bytes = Encoding.UTF8.GetBytes(wsid != null && form.Length == 1 ? form[0] : body.ToString());
+            using (var s = request.GetRequestStream()) s.Write(bytes, 0, bytes.Length);
+            using (var response = request.GetResponse()) return new StreamReader(response.GetResponseStream()).ReadToEnd();
+        }
+
+        /// <summary>Saves an UpObject as the table's next version.</summary>
+        public string Save(string wsid, string upobject) => Post("tabledb/savedata", wsid, upobject);
+    }
+}
