@@ -44,7 +44,7 @@ namespace MoreExcel.Tests
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             Server = "http://127.0.0.1:" + port;
-            Environment.SetEnvironmentVariable("MOREEXCEL_SERVER", Server);
+            Environment.SetEnvironmentVariable("MOREEXCEL_SERVER", "http://127.0.0.1:" + Link.Port);
             var main = Type.GetType("Program, SheetServer").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
             new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString() } })) { IsBackground = true }.Start();
             var ready = new ManualResetEvent(false);
@@ -77,6 +77,9 @@ namespace MoreExcel.Tests
             }
         }
 
+        /// <summary>The add-in reaches the server through Link, which Down cuts off.</summary>
+        public static readonly Forwarder Link = new Forwarder();
+
         public static void Ui(Action action) => ui.Invoke(action);
 
         public static T Ui<T>(Func<T> func) => (T)ui.Invoke(func);
@@ -103,9 +106,18 @@ namespace MoreExcel.Tests
         /// Opens the workbook files (created in Root when missing) and loads the add-in as the
         /// host does; signed in as user when given, else signed out. Waits for the sheet match.
         /// </summary>
-        public static Excel.Application Start(string user = null, params string[] books)
+        public static Excel.Application Start(string user, params string[] books)
         {
             if (user == null) Ui(RegCookie.Clear);
+            var excel = Launch(books);
+            if (user != null && !Ui(() => Globals.ThisAddIn.BLogin)) SignIn(user, Password(user));
+            Settle();
+            return excel;
+        }
+
+        /// <summary>The host's start, with whatever session was saved.</summary>
+        public static Excel.Application Launch(params string[] books)
+        {
             var excel = Ui(() =>
             {
                 current?.Window.Close();
@@ -122,7 +134,6 @@ namespace MoreExcel.Tests
                 AddInRuntime.Load(typeof(ThisAddIn).Assembly, app);
                 return current = app;
             });
-            if (user != null && !Ui(() => Globals.ThisAddIn.BLogin)) SignIn(user, Password(user));
             Settle();
             return excel;
         }
@@ -146,7 +157,10 @@ namespace MoreExcel.Tests
         /// <summary>Lets the matching threads finish and their results reach the UI thread.</summary>
         public static void Settle()
         {
-            Thread.Sleep(400);
+            Thread.Sleep(300);
+            lock (typeof(RegWorksheetManager).GetField("async_sheet_lock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+            {
+            }
             Ui(() => { });
         }
 
@@ -174,6 +188,47 @@ namespace MoreExcel.Tests
                 excel.Window.Controls.Remove(pane);
             });
             return Ui(() => Globals.ThisAddIn.CurrentSheet);
+        }
+    }
+
+    /// <summary>A TCP forwarder to the server that can be cut off, as a lost network is.</summary>
+    public class Forwarder
+    {
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly List<TcpClient> open = new List<TcpClient>();
+        public readonly int Port;
+        public volatile bool Down;
+
+        public Forwarder()
+        {
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var client = listener.AcceptTcpClient();
+                    if (Down)
+                    {
+                        client.Close();
+                        continue;
+                    }
+                    var server = new TcpClient("127.0.0.1", new Uri(Harness.Server).Port);
+                    lock (open) open.AddRange(new[] { client, server });
+                    client.GetStream().CopyToAsync(server.GetStream()).ContinueWith(t => server.Close());
+                    server.GetStream().CopyToAsync(client.GetStream()).ContinueWith(t => client.Close());
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Cut()
+        {
+            Down = true;
+            lock (open)
+            {
+                open.ForEach(c => c.Close());
+                open.Clear();
+            }
         }
     }
 
