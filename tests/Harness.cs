@@ -17,8 +17,10 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace MoreExcel.Tests
 {
     [CollectionDefinition("addin", DisableParallelization = true)]
-    public class AddInCollection
+    public class AddInCollection : ICollectionFixture<AddInCollection>, IDisposable
     {
+        /// <summary>The last add-in is shut down on the UI thread, so that its tray icon goes with it.</summary>
+        public void Dispose() => Harness.Close();
     }
 
     /// <summary>
@@ -46,7 +48,7 @@ namespace MoreExcel.Tests
             Server = "http://127.0.0.1:" + port;
             Environment.SetEnvironmentVariable("MOREEXCEL_SERVER", "http://127.0.0.1:" + Link.Port);
             var main = Type.GetType("Program, SheetServer").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-            new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString() } })) { IsBackground = true }.Start();
+            new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), Path.Combine(Path.GetDirectoryName(new Uri(typeof(Harness).Assembly.CodeBase).LocalPath), "seed.json") } })) { IsBackground = true }.Start();
             var ready = new ManualResetEvent(false);
             Control made = null;
             var thread = new Thread(() =>
@@ -80,9 +82,20 @@ namespace MoreExcel.Tests
         /// <summary>The add-in reaches the server through Link, which Down cuts off.</summary>
         public static readonly Forwarder Link = new Forwarder();
 
-        public static void Ui(Action action) => ui.Invoke(action);
+        public static void Ui(Action action) => Ui(() => { action(); return 0; });
 
-        public static T Ui<T>(Func<T> func) => (T)ui.Invoke(func);
+        public static T Ui<T>(Func<T> func)
+        {
+            try
+            {
+                return (T)ui.Invoke(func);
+            }
+            catch (TargetInvocationException e)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
 
         public static void WaitFor(Func<bool> condition, bool onUi = true)
         {
@@ -100,27 +113,43 @@ namespace MoreExcel.Tests
         public static void Call(object owner, string method, params object[] args) =>
             owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, args);
 
-        public static MoreExcelRibbon Ribbon => Globals.Ribbons.MoreExcelRibbon;
+        public static MoreExcelRibbon Ribbon => Globals.Factory == null ? null : Globals.Ribbons.MoreExcelRibbon;
 
         /// <summary>
         /// Opens the workbook files (created in Root when missing) and loads the add-in as the
-        /// host does; signed in as user when given, else signed out. Waits for the sheet match.
+        /// host does, on a fresh user profile; signed in as user when given. Waits for the sheet match.
         /// </summary>
         public static Excel.Application Start(string user, params string[] books)
         {
-            if (user == null) Ui(RegCookie.Clear);
+            Ui(RegCookie.Clear);
+            string profile = Path.Combine(Root, "config", "MoreExcel");
+            if (Directory.Exists(profile)) Directory.Delete(profile, true);
             var excel = Launch(books);
-            if (user != null && !Ui(() => Globals.ThisAddIn.BLogin)) SignIn(user, Password(user));
+            if (user != null) SignIn(user, Password(user));
             Settle();
             return excel;
+        }
+
+        public static void Close()
+        {
+            Settle();
+            // The tray icon is hidden and the ribbon disposed here, as Mono's NotifyIcon.Dispose
+            // leaves the icon to its finalizer, which fails once the display is gone.
+            Ui(() =>
+            {
+                if (Ribbon == null) return;
+                Field<NotifyIcon>(Ribbon, "RibNotify").Visible = false;
+                Ribbon.Dispose();
+                current.Window.Close();
+            });
         }
 
         /// <summary>The host's start, with whatever session was saved.</summary>
         public static Excel.Application Launch(params string[] books)
         {
+            Close();
             var excel = Ui(() =>
             {
-                current?.Window.Close();
                 typeof(Globals).GetField("_ThisRibbonCollection", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                 Messages.Clear();
                 var app = new Excel.Application();

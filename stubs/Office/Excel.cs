@@ -186,6 +186,7 @@ namespace Microsoft.Office.Interop.Excel
     public class Workbook
     {
         private const char Sep = '|';
+        private const string TextMark = "text:";
         internal readonly Application App;
         internal readonly XLWorkbook Xl;
         private string fullName;
@@ -201,7 +202,8 @@ namespace Microsoft.Office.Interop.Excel
             foreach (var p in xl.CustomProperties)
             {
                 int i = p.Name.LastIndexOf(Sep);
-                Worksheets.List.FirstOrDefault(w => w.Name == p.Name.Substring(0, Math.Max(i, 0)))?.CustomProperties.Add(p.Name.Substring(i + 1), p.Value);
+                Worksheets.List.FirstOrDefault(w => w.Name == p.Name.Substring(0, Math.Max(i, 0)))?.CustomProperties.Add(p.Name.Substring(i + 1),
+                    p.Value is string s && s.StartsWith(TextMark) ? s.Substring(TextMark.Length) : p.Value);
             }
             Active = Worksheets.List[0];
         }
@@ -226,7 +228,8 @@ namespace Microsoft.Office.Interop.Excel
             {
                 foreach (CustomProperty p in ws.CustomProperties)
                 {
-                    object v = p.Value is string || p.Value is bool || p.Value is DateTime ? p.Value : Convert.ToDouble(p.Value);
+                    // ClosedXML would keep numeric text as a number, so text is marked.
+                    object v = p.Value is string ? TextMark + p.Value : p.Value is bool || p.Value is DateTime ? p.Value : Convert.ToDouble(p.Value);
                     Xl.CustomProperties.Add(ws.Name + Sep + p.Name, (dynamic)v);
                 }
             }

@@ -120,6 +120,7 @@ static class Program
             case "call/tableschema/update":
                 {
                     var t = tables.FirstOrDefault(x => Visible(x, s) && x.Book == form["bookname"] && x.Sheet == form["sheetname"]);
+                    if (string.IsNullOrWhiteSpace(form["pwd"])) throw new Refusal("保护密码不能为空");
                     if (t == null)
                     {
                         t = new Table { Id = Guid.NewGuid().ToString("N"), Group = (string)s.Group["group"], Owner = s.Uid, Name = form["sheetname"], Book = form["bookname"], Sheet = form["sheetname"] };
