@@ -277,10 +277,11 @@ namespace MoreExcel.Tests
             request.Method = "POST";
             request.CookieContainer = cookies;
             if (wsid != null) request.Headers["wsid"] = wsid;
-            var body = new StringBuilder();
-            for (int i = 0; i < form.Length; i += 2) body.Append((i > 0 ? "&" : "") + form[i] + "=" + Uri.EscapeDataString(form[i + 1]));
-            request.ContentType = wsid != null && form.Length == 1 ? "application/json" : "application/x-www-form-urlencoded";
-            byte[] bytes = Encoding.UTF8.GetBytes(wsid != null && form.Length == 1 ? form[0] : body.ToString());
+            bool json = form.Length == 1;
+            var body = new StringBuilder(json ? form[0] : string.Empty);
+            for (int i = 0; !json && i < form.Length; i += 2) body.Append((i > 0 ? "&" : "") + form[i] + "=" + Uri.EscapeDataString(form[i + 1]));
+            request.ContentType = json ? "application/json" : "application/x-www-form-urlencoded";
+            byte[] bytes = Encoding.UTF8.GetBytes(body.ToString());
             using (var s = request.GetRequestStream()) s.Write(bytes, 0, bytes.Length);
             using (var response = request.GetResponse()) return new StreamReader(response.GetResponseStream()).ReadToEnd();
         }

@@ -121,8 +121,8 @@ namespace Microsoft.Office.Interop.Excel
         {
             Range r = ws.Range[address];
             object old = r.Value[Type.Missing];
-            r.Write(value, false);
-            undo = () => { r.Write(old, false); SheetChange?.Invoke(ws, r); };
+            r.Write(value, true);
+            undo = () => { r.Write(old, true); SheetChange?.Invoke(ws, r); };
             SheetChange?.Invoke(ws, r);
         }
 
