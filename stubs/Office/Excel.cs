@@ -102,18 +102,15 @@ namespace Microsoft.Office.Interop.Excel
             Window.ShowSheet();
         }
 
-        internal bool BeforeClose(Workbook wb)
+        internal void BeforeClose(Workbook wb, bool quitting)
         {
             bool cancel = false;
             WorkbookBeforeClose?.Invoke(wb, ref cancel);
-            if (!cancel)
-            {
-                Workbooks.List.Remove(wb);
-                if (active == wb) active = null;
-                if (Workbooks.Count > 0) Activate(Workbooks.List[0]);
-                else Window.ShowSheet();
-            }
-            return !cancel;
+            if (cancel || quitting) return;
+            Workbooks.List.Remove(wb);
+            if (active == wb) active = null;
+            if (Workbooks.Count > 0) Activate(Workbooks.List[0]);
+            else Window.ShowSheet();
         }
 
         /// <summary>The user typed a value into one cell.</summary>
@@ -237,7 +234,7 @@ namespace Microsoft.Office.Interop.Excel
             Xl.SaveAs(fullName);
         }
 
-        public void Close() => App.BeforeClose(this);
+        public void Close() => App.BeforeClose(this, false);
     }
 
     public class Sheets : IEnumerable<Worksheet>

@@ -35,18 +35,24 @@ namespace Microsoft.Office.Interop.Excel
                 if (e.Cancel) MessageBox.Show("您试图更改的单元格位于受保护的工作表中。", Text);
                 app.Editing = !e.Cancel;
             };
-            grid.CellEndEdit += (s, e) => Try(() =>
+            // The edit is taken after the grid has finished moving to the next cell.
+            grid.CellEndEdit += (s, e) => BeginInvoke((Action)(() => Try(() =>
             {
                 app.Editing = false;
                 string text = Convert.ToString(grid[e.ColumnIndex, e.RowIndex].Value);
                 object value = double.TryParse(text, out double d) ? d : (object)(text.Length == 0 ? null : text);
                 app.UserEdit(app.ActiveSheet, XLHelper.GetColumnLetterFromNumber(e.ColumnIndex + 1) + (e.RowIndex + 1), value);
-            });
+            })));
             grid.RowHeaderMouseClick += (s, e) => Menu(e, (e.RowIndex + 1) + ":" + (e.RowIndex + 1), "行");
             grid.ColumnHeaderMouseClick += (s, e) =>
             {
                 string c = XLHelper.GetColumnLetterFromNumber(e.ColumnIndex + 1);
                 Menu(e, c + ":" + c, "列");
+            };
+            // Quitting Excel closes every workbook.
+            FormClosing += (s, e) =>
+            {
+                foreach (var wb in app.Workbooks.ToList()) app.BeforeClose(wb, true);
             };
             timer.Tick += (s, e) =>
             {
@@ -104,8 +110,11 @@ namespace Microsoft.Office.Interop.Excel
             var books = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
             foreach (var wb in app.Workbooks) books.Items.Add(wb.Name);
             var ws = app.ActiveSheet;
-            grid.Rows.Clear();
-            if (ws == null) return;
+            if (ws == null)
+            {
+                grid.RowCount = 0;
+                return;
+            }
             books.SelectedItem = ws.Parent.Name;
             books.SelectedIndexChanged += (s, e) => app.Workbooks.First(w => w.Name == (string)books.SelectedItem).Activate();
             tabs.Items.Add(books);
@@ -162,7 +171,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 MessageBox.Show(ex.Message, Text);
             }
-            ShowSheet();
+            Dirty = true;
         }
 
         /// <summary>Excel's InputBox: the typed text, or null when cancelled.</summary>

@@ -1,6 +1,7 @@
 // Replaces the sheet server, which cannot be reached from here: a small working server for the
 // add-in's RegClient, on HttpListener bound to loopback. Usage: SheetServer.exe <port> [seed.json]
-// Groups and accounts come from the seed file (seed.json beside the program by default); tables,
+// Groups and accounts come from the seed file (seed.json beside the program by default); a user
+// signs in with the account's Name or uid. Tables,
 // versions, history and share codes live in memory. A refusal is status 500 with a short text.
 using System;
 using System.Collections.Generic;
@@ -100,7 +101,7 @@ static class Program
         if (route == "call/activate")
         {
             var group = groups.FirstOrDefault(g => (string)g["group"] == form["group"]) as JObject;
-            var user = group?["Users"].FirstOrDefault(u => (string)u["Name"] == form["username"] && (string)u["pwd"] == form["pwd"]);
+            var user = group?["Users"].FirstOrDefault(u => ((string)u["Name"] == form["username"] || (string)u["uid"] == form["username"]) && (string)u["pwd"] == form["pwd"]);
             if (user == null) throw new Refusal("集团、用户名或密码错误");
             if (!(bool)user["Available"]) throw new Refusal("此账号已停用");
             string sid = Guid.NewGuid().ToString("N");
