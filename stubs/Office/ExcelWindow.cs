@@ -43,11 +43,12 @@ namespace Microsoft.Office.Interop.Excel
                 object value = double.TryParse(text, out double d) ? d : (object)(text.Length == 0 ? null : text);
                 app.UserEdit(app.ActiveSheet, XLHelper.GetColumnLetterFromNumber(e.ColumnIndex + 1) + (e.RowIndex + 1), value);
             })));
-            grid.RowHeaderMouseClick += (s, e) => Menu(e, (e.RowIndex + 1) + ":" + (e.RowIndex + 1), "行");
-            grid.ColumnHeaderMouseClick += (s, e) =>
+            grid.MouseUp += (s, e) =>
             {
-                string c = XLHelper.GetColumnLetterFromNumber(e.ColumnIndex + 1);
-                Menu(e, c + ":" + c, "列");
+                var hit = grid.HitTest(e.X, e.Y);
+                if (e.Button != MouseButtons.Right) return;
+                if (hit.Type == DataGridViewHitTestType.RowHeader) Menu(e, (hit.RowIndex + 1) + ":" + (hit.RowIndex + 1), "行");
+                if (hit.Type == DataGridViewHitTestType.ColumnHeader) Menu(e, string.Format("{0}:{0}", XLHelper.GetColumnLetterFromNumber(hit.ColumnIndex + 1)), "列");
             };
             // Quitting Excel closes every workbook.
             FormClosing += (s, e) =>
@@ -152,13 +153,12 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        private void Menu(DataGridViewCellMouseEventArgs e, string address, string what)
+        private void Menu(MouseEventArgs e, string address, string what)
         {
-            if (e.Button != MouseButtons.Right) return;
             var menu = new ContextMenuStrip();
             menu.Items.Add("插入" + what, null, (s, a) => Try(() => app.UserInsertDelete(app.ActiveSheet, address, true)));
             menu.Items.Add("删除" + what, null, (s, a) => Try(() => app.UserInsertDelete(app.ActiveSheet, address, false)));
-            menu.Show(Cursor.Position);
+            menu.Show(grid, e.Location);
         }
 
         private void Try(Action action)

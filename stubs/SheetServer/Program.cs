@@ -90,10 +90,17 @@ static class Program
             body = "服务器错误：" + e.Message;
         }
         byte[] bytes = Encoding.UTF8.GetBytes(body);
-        ctx.Response.StatusCode = status;
-        ctx.Response.ContentType = "text/plain; charset=utf-8";
-        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        ctx.Response.Close();
+        try
+        {
+            ctx.Response.StatusCode = status;
+            ctx.Response.ContentType = "text/plain; charset=utf-8";
+            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            ctx.Response.Close();
+        }
+        catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is IOException)
+        {
+            // The client has gone; the server carries on.
+        }
     }
 
     static string Handle(HttpListenerContext ctx, string route, NameValueCollection form, string raw)
