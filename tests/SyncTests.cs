@@ -42,6 +42,11 @@ namespace MoreExcel.Tests
             Assert.Equal(new[] { "$B$4", "$B$5" }, After(sheet, 2).Select(x => (string)x["c"]));
             Assert.Null(RegWorksheet.GetSheetProperty(ws, RegWorksheet.REGOBJECT));
             Assert.Equal("3", RegWorksheet.GetSheetProperty(ws, RegWorksheet.MAXV));
+
+            Ui(() => excel.UserInsertDelete(ws, "3:3", true));
+            var row = After(sheet, 3).Single();
+            Assert.Equal((int)ModifyActionType.XlAddRow, (int)row["a"]);
+            Assert.Equal("$3:$3", (string)row["c"]);
         }
 
         private static void PeerEdits(RegWorksheet sheet)

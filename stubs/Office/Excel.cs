@@ -268,7 +268,6 @@ namespace Microsoft.Office.Interop.Excel
     public class Worksheet
     {
         internal readonly IXLWorksheet Xl;
-        private bool[] allow = new bool[4];
 
         internal Worksheet(Workbook wb, IXLWorksheet xl)
         {
@@ -280,8 +279,8 @@ namespace Microsoft.Office.Interop.Excel
         public Workbook Parent { get; }
         public string Name { get => Xl.Name; set => Xl.Name = value; }
         public RangeAccess Range { get; }
-        public Range Rows => Range["1:" + Microsoft.Office.Interop.Excel.Range.MaxRow];
-        public Range Columns => Range["A:XFD"];
+        public Range Rows => Range["1:" + Microsoft.Office.Interop.Excel.Range.MaxRow].Rows;
+        public Range Columns => Range["A:XFD"].Columns;
         public CustomProperties CustomProperties { get; } = new CustomProperties();
         public bool ProtectContents => Xl.IsProtected;
 
@@ -306,8 +305,11 @@ namespace Microsoft.Office.Interop.Excel
             bool AllowDeletingColumns = false, bool AllowDeletingRows = false)
         {
             if (Xl.IsProtected) throw new COMException("工作表已受保护。");
-            Xl.Protect(Password as string ?? string.Empty);
-            allow = new[] { AllowInsertingColumns, AllowInsertingRows, AllowDeletingColumns, AllowDeletingRows };
+            Xl.Protect(Password as string ?? string.Empty)
+                .AllowElement(XLSheetProtectionElements.InsertColumns, AllowInsertingColumns)
+                .AllowElement(XLSheetProtectionElements.InsertRows, AllowInsertingRows)
+                .AllowElement(XLSheetProtectionElements.DeleteColumns, AllowDeletingColumns)
+                .AllowElement(XLSheetProtectionElements.DeleteRows, AllowDeletingRows);
         }
 
         /// <summary>A wrong password throws, as Excel does; an unprotected sheet is left as it is.</summary>
@@ -323,7 +325,9 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        internal bool Allowed(bool rows, bool insert) => !Xl.IsProtected || allow[(insert ? 0 : 2) + (rows ? 1 : 0)];
+        internal bool Allowed(bool rows, bool insert) => !Xl.IsProtected || Xl.Protection.AllowedElements.HasFlag(insert
+            ? (rows ? XLSheetProtectionElements.InsertRows : XLSheetProtectionElements.InsertColumns)
+            : (rows ? XLSheetProtectionElements.DeleteRows : XLSheetProtectionElements.DeleteColumns));
 
         internal object[,] UsedCells(Range r)
         {
