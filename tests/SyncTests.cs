@@ -49,6 +49,18 @@ namespace MoreExcel.Tests
             Assert.Equal("$3:$3", (string)row["c"]);
         }
 
+        [Fact]
+        public void J6_an_edit_of_a_frozen_table_is_refused_and_kept_in_the_workbook()
+        {
+            var sheet = SheetTests.Owned("frozen.xlsx", out var excel);
+            var ws = Ui(() => excel.ActiveSheet);
+            Ui(() => RegClient.GetInstance().RenameTableInfo(sheet.Wsid, "frozen", "True"));
+            Ui(() => excel.UserEdit(ws, "B3", 5.0));
+            Assert.Equal("1", RegWorksheet.GetSheetProperty(ws, RegWorksheet.MAXV));
+            Assert.Contains("$B$3", RegWorksheet.GetSheetProperty(ws, RegWorksheet.REGOBJECT));
+            Assert.Null(Ui(() => RegClient.GetInstance().ReloadSheetDataOrSync(sheet.Wsid, 1)).Item1);
+        }
+
         private static void PeerEdits(RegWorksheet sheet)
         {
             new Peer("李四").Save(sheet.Wsid, @"{""values"":[{""a"":2,""c"":""$2:$2"",""v"":1},{""a"":0,""c"":""$B$2"",""v"":""李四改""},{""a"":0,""c"":""$C$3"",""v"":3.14159265358979}],
