@@ -177,14 +177,23 @@ namespace MoreExcel
             {
                 LoadDataFromRemote2(behind);
             }
-            long version = behind != null || (int)begin == 1 ? client.SaveSheetData(Wsid, new UpObject()
+            long version;
+            if (behind != null || (int)begin == 1)
             {
-                values = actions,
-                mergedCells = mergedCells,
-                bkColors = bkColors,
-                fontColors = fontColors,
-                fontSizes = fontSizes
-            }) : (int)begin == 2 ? -2 : -1;
+                version = client.SaveSheetData(Wsid, new UpObject()
+                {
+                    values = actions,
+                    mergedCells = mergedCells,
+                    bkColors = bkColors,
+                    fontColors = fontColors,
+                    fontSizes = fontSizes
+                });
+            }
+            else
+            {
+                // 2: disconnected; 0: refused, and RegClient has told the user.
+                version = (int)begin == 2 ? -2 : -1;
+            }
             if (version < 0)
             {
                 SaveREGOBJ();
