@@ -186,11 +186,14 @@ namespace MoreExcel.Tests
         /// <summary>Lets the matching threads finish and their results reach the UI thread.</summary>
         public static void Settle()
         {
-            Thread.Sleep(300);
-            lock (typeof(RegWorksheetManager).GetField("async_sheet_lock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+            for (int i = 0; i < 2; i++)
             {
+                Thread.Sleep(300);
+                lock (typeof(RegWorksheetManager).GetField("async_sheet_lock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+                {
+                }
+                Ui(() => { });
             }
-            Ui(() => { });
         }
 
         /// <summary>Makes the active sheet a synced table through the sync settings pane, with the given editable areas by user name.</summary>
