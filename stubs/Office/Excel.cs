@@ -127,7 +127,7 @@ namespace Microsoft.Office.Interop.Excel
         public void UserInsertDelete(Worksheet ws, string address, bool insert)
         {
             Range r = ws.Range[address];
-            bool rows = r.Columns.Count == Range.MaxCol;
+            bool rows = r.Areas[0].WholeRows;
             if (!ws.Allowed(rows, insert))
             {
                 throw new COMException("不能在受保护的工作表上进行此操作。");
@@ -248,7 +248,6 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public int Count => List.Count;
-        public Worksheet this[object Index] => Index is string s ? List.First(w => w.Name == s) : List[Convert.ToInt32(Index) - 1];
 
         /// <summary>Adds a new sheet and makes it the active one.</summary>
         public Worksheet Add()
@@ -376,14 +375,18 @@ namespace Microsoft.Office.Interop.Excel
             return list;
         }
 
+        public bool WholeRows => C1 == 1 && C2 == Range.MaxCol;
+
+        public bool WholeColumns => R1 == 1 && R2 == Range.MaxRow;
+
         private static int Row(Match m, int whole) => m.Groups[2].Length == 0 ? whole : int.Parse(m.Groups[2].Value);
 
         private static int Col(Match m, int whole) => m.Groups[1].Length == 0 ? whole : XLHelper.GetColumnNumberFromLetter(m.Groups[1].Value);
 
         public override string ToString()
         {
-            if (C1 == 1 && C2 == Range.MaxCol) return "$" + R1 + ":$" + R2;
-            if (R1 == 1 && R2 == Range.MaxRow) return "$" + XLHelper.GetColumnLetterFromNumber(C1) + ":$" + XLHelper.GetColumnLetterFromNumber(C2);
+            if (WholeRows) return "$" + R1 + ":$" + R2;
+            if (WholeColumns) return "$" + XLHelper.GetColumnLetterFromNumber(C1) + ":$" + XLHelper.GetColumnLetterFromNumber(C2);
             string a = "$" + XLHelper.GetColumnLetterFromNumber(C1) + "$" + R1;
             return R1 == R2 && C1 == C2 ? a : a + ":$" + XLHelper.GetColumnLetterFromNumber(C2) + "$" + R2;
         }
@@ -455,8 +458,8 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (!byUser) Check();
             int rows = First.R2 - First.R1 + 1, cols = First.C2 - First.C1 + 1;
-            if (First.C1 == 1 && First.C2 == MaxCol) Worksheet.Xl.Row(First.R1).InsertRowsAbove(rows);
-            else if (First.R1 == 1 && First.R2 == MaxRow) Worksheet.Xl.Column(First.C1).InsertColumnsBefore(cols);
+            if (First.WholeRows) Worksheet.Xl.Row(First.R1).InsertRowsAbove(rows);
+            else if (First.WholeColumns) Worksheet.Xl.Column(First.C1).InsertColumnsBefore(cols);
             else if (shift == XlInsertShiftDirection.xlShiftDown) XlRange.InsertRowsAbove(rows);
             else XlRange.InsertColumnsBefore(cols);
             Changed();
@@ -465,8 +468,8 @@ namespace Microsoft.Office.Interop.Excel
         internal void Delete(XlDeleteShiftDirection shift, bool byUser)
         {
             if (!byUser) Check();
-            if (First.C1 == 1 && First.C2 == MaxCol) Worksheet.Xl.Rows(First.R1, First.R2).Delete();
-            else if (First.R1 == 1 && First.R2 == MaxRow) Worksheet.Xl.Columns(First.C1, First.C2).Delete();
+            if (First.WholeRows) Worksheet.Xl.Rows(First.R1, First.R2).Delete();
+            else if (First.WholeColumns) Worksheet.Xl.Columns(First.C1, First.C2).Delete();
             else XlRange.Delete(shift == XlDeleteShiftDirection.xlShiftUp ? XLShiftDeletedCells.ShiftCellsUp : XLShiftDeletedCells.ShiftCellsLeft);
             Changed();
         }

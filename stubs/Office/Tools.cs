@@ -69,14 +69,12 @@ namespace Microsoft.Office.Tools
         internal CustomTaskPane(UserControl control, string title)
         {
             Control = control;
-            Title = title;
             control.Dock = DockStyle.Fill;
             Host.Controls.Add(control);
             Host.Controls.Add(new Label { Text = title, Dock = DockStyle.Top, BackColor = SystemColors.ControlDark });
         }
 
         public UserControl Control { get; }
-        public string Title { get; }
         public Microsoft.Office.Core.MsoCTPDockPosition DockPosition { get; set; }
         public int Width { get => Host.Width; set => Host.Width = value; }
         public event EventHandler VisibleChanged;
