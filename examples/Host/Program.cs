@@ -1,6 +1,6 @@
 // The example host does Excel's part: it opens the workbook files named on its command line in
 // the stand-in Excel (a missing one is created), loads the add-in as the VSTO runtime would and
-// runs the window.
+// runs the window. Like Excel, it shows an exception that an add-in's handler lets out and goes on.
 using System;
 using System.IO;
 using System.Reflection;
@@ -18,6 +18,7 @@ static class Program
             else excel.Workbooks.Add().SaveAs(file);
         }
         AddInRuntime.Load(Assembly.Load("MoreExcel"), excel);
+        System.Windows.Forms.Application.ThreadException += (s, e) => System.Windows.Forms.MessageBox.Show(e.Exception.GetBaseException().Message, excel.Window.Text);
         System.Windows.Forms.Application.Run(excel.Window);
     }
 }
