@@ -19,8 +19,16 @@ namespace MoreExcel.Tests
     [CollectionDefinition("addin", DisableParallelization = true)]
     public class AddInCollection : ICollectionFixture<AddInCollection>, IDisposable
     {
-        /// <summary>The last add-in is shut down on the UI thread, so that its tray icon goes with it.</summary>
-        public void Dispose() => Harness.Close();
+        /// <summary>
+        /// The last add-in is shut down on the UI thread, so that its tray icon goes with it; then the
+        /// UI thread ends, as Mono would abort it mid-paint when the test domain is unloaded.
+        /// </summary>
+        public void Dispose()
+        {
+            Harness.Close();
+            Harness.Ui(Application.ExitThread);
+            Harness.Loop.Join();
+        }
     }
 
     /// <summary>
@@ -35,6 +43,7 @@ namespace MoreExcel.Tests
         public static readonly Queue<Action<Form>> Answers = new Queue<Action<Form>>();
         public static readonly string Server;
         private static readonly Control ui;
+        public static readonly Thread Loop;
         private static Excel.Application current;
 
         static Harness()
@@ -51,7 +60,7 @@ namespace MoreExcel.Tests
             new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), Path.Combine(Path.GetDirectoryName(new Uri(typeof(Harness).Assembly.CodeBase).LocalPath), "seed.json") } })) { IsBackground = true }.Start();
             var ready = new ManualResetEvent(false);
             Control made = null;
-            var thread = new Thread(() =>
+            Loop = new Thread(() =>
             {
                 made = new Control();
                 var unused = made.Handle;
@@ -61,8 +70,8 @@ namespace MoreExcel.Tests
                 ready.Set();
                 Application.Run();
             }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            Loop.SetApartmentState(ApartmentState.STA);
+            Loop.Start();
             ready.WaitOne();
             ui = made;
             WaitFor(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, false);
@@ -217,7 +226,7 @@ namespace MoreExcel.Tests
                     row.Cells["ColEdit"].Value = userAreas[i + 1];
                 }
                 Call(pane, "btn_save_Click", pane, EventArgs.Empty);
-                excel.Window.Controls.Remove(pane);
+                pane.Dispose();
             });
             return Ui(() => Globals.ThisAddIn.CurrentSheet);
         }
