@@ -108,8 +108,6 @@ namespace MoreExcel.Tests
             Answers.Enqueue(f => f.DialogResult = DialogResult.Cancel);
             Ui(() => Call(pane, "tb_userrights_CellClick", grid, new DataGridViewCellEventArgs(1, 0)));
             Assert.Equal("B2:C5", Ui(() => grid.Rows[0].Cells[1].Value));
-            // Its blank password box would fail validation and so keep the window from closing.
-            Ui(pane.Dispose);
         }
 
         [Fact]

@@ -50,9 +50,10 @@ namespace Microsoft.Office.Interop.Excel
                 if (hit.Type == DataGridViewHitTestType.RowHeader) Menu(e, (hit.RowIndex + 1) + ":" + (hit.RowIndex + 1), "行");
                 if (hit.Type == DataGridViewHitTestType.ColumnHeader) Menu(e, string.Format("{0}:{0}", XLHelper.GetColumnLetterFromNumber(hit.ColumnIndex + 1)), "列");
             };
-            // Quitting Excel closes every workbook.
+            // Quitting Excel closes every workbook, whatever a task pane's control says in validation.
             FormClosing += (s, e) =>
             {
+                e.Cancel = false;
                 foreach (var wb in app.Workbooks.ToList()) app.BeforeClose(wb, true);
             };
             timer.Tick += (s, e) =>
