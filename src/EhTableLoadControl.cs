@@ -11,7 +11,8 @@ namespace MoreExcel
     public partial class EhTableLoadControl : UserControl, abs.TabUserControl
     {
         /// <summary>
-        /// Full list from the server; the grid shows either this list or a filtered copy of it.
+        /// Full list from the server, null until it has loaded; the grid shows a copy of it
+        /// filtered by the search text.
         /// </summary>
         List<RegTableInfo> sinfos;
         public EhTableLoadControl()
@@ -49,7 +50,7 @@ namespace MoreExcel
                 // Only the designer columns are shown; they bind through their DataPropertyName,
                 // so those names must match RegTableInfo properties.
                 this.gv_tables.AutoGenerateColumns = false;
-                this.gv_tables.DataSource = sinfos;
+                searchTable();
             }
         }
 
@@ -63,7 +64,7 @@ namespace MoreExcel
             // Case-insensitive substring match on Name, and empty text shows every table. For
             // example, "sal" matches "Q1Sales". Each call binds a new list, so DataSourceChanged
             // runs again.
-            gv_tables.DataSource = sinfos.Where(m => { return string.IsNullOrEmpty(tbname) || m.Name.ToLower().Contains(tbname.ToLower()); }).ToList();
+            gv_tables.DataSource = sinfos?.Where(m => { return string.IsNullOrEmpty(tbname) || m.Name.ToLower().Contains(tbname.ToLower()); }).ToList();
         }
 
         private void gv_tables_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
@@ -139,7 +140,11 @@ namespace MoreExcel
                         };
                         bw.RunWorkerCompleted += (s1, e1) =>
                         {
-                            if((bool)e1.Result)
+                            if (e1.Error != null)
+                            {
+                                Globals.Ribbons.MoreExcelRibbon.Toast(MoreExcel.Properties.Resources.Server_error_title, e1.Error.Message, ToolTipIcon.Error);
+                            }
+                            else if((bool)e1.Result)
                             {
                                 Globals.Ribbons.MoreExcelRibbon.Toast(MoreExcel.Properties.Resources.Hint_updatetable_title, string.Format("表格更新为[{0}]", info.Name), ToolTipIcon.Info);
                                 this.LoadContent();
@@ -178,6 +183,11 @@ namespace MoreExcel
                         };
                         bw.RunWorkerCompleted += (s1, e1) =>
                         {
+                            if (e1.Error != null)
+                            {
+                                Globals.Ribbons.MoreExcelRibbon.Toast(MoreExcel.Properties.Resources.Server_error_title, e1.Error.Message, ToolTipIcon.Error);
+                                return;
+                            }
                             RegTableInfo linfo = e1.Result as RegTableInfo;
                             if(linfo != null)
                             {

@@ -208,9 +208,8 @@ namespace MoreExcel
             // treated the same as edit mode.
             try
             {
-                // This blocks user input while changes are applied. It is only set back to true at
-                // the end of the method, so any exception thrown in between leaves Excel
-                // non-interactive.
+                // This blocks user input while changes are applied. It is set back to true once
+                // they are applied, or have failed.
                 Globals.ThisAddIn.Application.Interactive = false;
             }
             catch (COMException ex)
@@ -223,6 +222,7 @@ namespace MoreExcel
             // own writes as fresh user edits. It is turned back on right after this block, and
             // before the re-protect steps.
             b_allowrecord = false;
+            try
             {
                 UpObject obj = result.Item1;
                 if (obj != null)
@@ -345,7 +345,11 @@ namespace MoreExcel
                     Globals.Ribbons.MoreExcelRibbon.Toast(MoreExcel.Properties.Resources.Hint_update_new_title, string.Format(MoreExcel.Properties.Resources.Hint_update_new_content, this.Info.Name, result.Item2), ToolTipIcon.Info);
                 }
             }
-            b_allowrecord = true;
+            finally
+            {
+                b_allowrecord = true;
+                Globals.ThisAddIn.Application.Interactive = true;
+            }
 
             string editArea = GetSheetProperty(this.ws, EDITAREA);
             // The sheet is unprotected when the stored edit area is missing or differs from the
@@ -358,7 +362,6 @@ namespace MoreExcel
             UpdateSheetProperty(ws, MAXV, result.Item2.ToString());
 
             this.Protect(true);
-            Globals.ThisAddIn.Application.Interactive = true;
             Globals.Ribbons.MoreExcelRibbon.UpdateButtonsBySheet(Globals.ThisAddIn.CurrentSheet);
         }
         public void HightlightEditArea()

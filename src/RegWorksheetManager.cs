@@ -85,9 +85,10 @@ namespace MoreExcel {
                     tinfo = MoreExcel.abs.RegCache.GetInfoCache(_wb.Name, _ws.Name);
                 }
 
-                // The dictionary change and the event run synchronously on the add-in's main
-                // context while the lock is still held.
-                Globals.ThisAddIn.MainContext.Send(state => {
+                // The dictionary change and the event run on the add-in's main context, under
+                // the lock again, once this thread has let it go: the main thread may be waiting
+                // for the lock in TryGetInstance.
+                Globals.ThisAddIn.MainContext.Post(state => { lock (async_sheet_lock) {
                     RegWorksheet result = null;
                     if (tinfo != null) {
                         if (sheets.ContainsKey(tinfo)) {  // 本地已打开表格
@@ -101,7 +102,7 @@ namespace MoreExcel {
                         RegWorksheet.ClearSheetProperties(_ws);
                     }
                     findSheetReplace(result);
-                }, null);
+                }}, null);
             }
         }
 

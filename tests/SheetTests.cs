@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using MoreExcel.abs;
 using Xunit;
@@ -48,6 +49,13 @@ namespace MoreExcel.Tests
             Assert.Null(RegWorksheet.GetSheetProperty(other, RegWorksheet.WSID));
             Assert.Null(RegWorksheet.GetSheetProperty(other, RegWorksheet.EDITAREA));
             Assert.False(Ui(() => Ribbon.btn_refresh.Enabled));
+
+            // A book closed while its sheet is still being matched: the close waits for the match,
+            // which must not wait for the close.
+            var closed = new ManualResetEvent(false);
+            Ui(() => app.Window.BeginInvoke((Action)(() => { other.Activate(); Thread.Sleep(500); app.ActiveWorkbook.Close(); closed.Set(); })));
+            if (!closed.WaitOne(5000)) Loop.Interrupt();
+            Assert.True(closed.WaitOne(5000));
 
             Link.Cut();
             try
@@ -124,6 +132,7 @@ namespace MoreExcel.Tests
             var sheet = Owned("tables.xlsx", out var excel);
             Ui(() => Ribbon.btn_download.PerformClick());
             var pane = Ui(() => Globals.ThisAddIn.CustomTaskPanes.First(p => p.Control is EhTableLoadControl).Control);
+            Ui(() => Field<TextBox>(new EhTableLoadControl(), "tb_tablename").Text = "typed before the list came");
             var grid = Ui(() => Field<DataGridView>(pane, "gv_tables"));
             WaitFor(() => grid.Rows.Count > 0);
             var row = Ui(() => grid.Rows.Cast<DataGridViewRow>().First(r => ((RegTableInfo)r.DataBoundItem)._id == sheet.Wsid));

@@ -92,6 +92,11 @@ namespace MoreExcel.Tests
             Assert.Equal("钢筋", Ui(() => ws.Range["A3"].Value[Type.Missing]));
             Assert.Null(Ui(() => ws.Range["A4"].Value[Type.Missing]));
             Assert.Equal("2", RegWorksheet.GetSheetProperty(ws, RegWorksheet.MAXV));
+
+            // A change that cannot be applied still gives Excel back to the user.
+            new Peer("李四").Save(sheet.Wsid, @"{""values"":[{""a"":0,""c"":""$B$0"",""v"":1}]}");
+            Assert.ThrowsAny<Exception>(() => Ui(() => Ribbon.btn_refresh.PerformClick()));
+            Assert.True(Ui(() => excel.Interactive));
         }
 
         [Fact]
