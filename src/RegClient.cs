@@ -16,7 +16,7 @@ namespace MoreExcel
     public class RegClient
     {
         #region singleton
-        private static RegClient owner;
+        private static RegClient instance;
         public RegClient()
         {
         }
@@ -25,9 +25,9 @@ namespace MoreExcel
         /// </summary>
         public static RegClient GetInstance()
         {
-            if (owner == null)
-                owner = new RegClient();
-            return owner;
+            if (instance == null)
+                instance = new RegClient();
+            return instance;
         }
         #endregion
         #region consts
@@ -46,13 +46,13 @@ namespace MoreExcel
         const string UriRegisterCode = "https://sheetserver.example/erp/cooladmin/call/registration/getcode/";
         const string UriRegisterCompany = "https://sheetserver.example/erp/cooladmin/call/registration/now/";
         const string UriActivateUser = "https://sheetserver.example/erp/cooladmin/call/activate/";
-        const string UriDisactiveteUser = "https://sheetserver.example/erp/cooladmin/call/disactivate/";
+        const string UriDisactivateUser = "https://sheetserver.example/erp/cooladmin/call/disactivate/";
         const string UriValidateUser = "https://sheetserver.example/erp/cooladmin/call/validate/";
         const string UriModifyCompany = "https://sheetserver.example/erp/cooladmin/call/company/modify/";
         const string UriUpdateTableSchema = "https://sheetserver.example/erp/cooladmin/call/tableschema/update/";
         const string UriPreloadTableSchema = "https://sheetserver.example/erp/cooladmin/call/tableschema/preload/";
         const string UriGetTableInfo = "https://sheetserver.example/erp/cooladmin/call/one/tableinfo/";
-        const string UriGetTableInfo2 = "https://sheetserver.example/erp/cooladmin/call/try/tableinfo/";
+        const string UriTryTableInfo = "https://sheetserver.example/erp/cooladmin/call/try/tableinfo/";
         const string UriRenameTableInfo = "https://sheetserver.example/erp/cooladmin/call/one/tablechange/rename/";
         const string UriDelTableInfo = "https://sheetserver.example/erp/cooladmin/call/one/tablechange/del/";
         const string UriGetTableSimpleList = "https://sheetserver.example/erp/cooladmin/call/tables/list/simple/";
@@ -141,7 +141,7 @@ namespace MoreExcel
         /// Status 0 means RestSharp received no HTTP response at all, for example on a network
         /// failure, and it is treated the same as a gateway timeout.
         /// </summary>
-        private bool Isdisconnected(IRestResponse resp)
+        private bool IsDisconnected(IRestResponse resp)
         {
             return resp.StatusCode == HttpStatusCode.GatewayTimeout
                 || resp.StatusCode == default(HttpStatusCode);
@@ -173,8 +173,7 @@ namespace MoreExcel
             var response = GetClient(UriActivateUser).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var properties = new RegAppUserProperties(response.Content);
-                return properties;
+                return new RegAppUserProperties(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -183,7 +182,7 @@ namespace MoreExcel
         {
             var request = new RestRequest();
             request.Method = Method.POST;
-            var response = GetClient(UriDisactiveteUser).Execute(request);
+            var response = GetClient(UriDisactivateUser).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 // Logged-out state is cleared only after the server confirms success.
@@ -203,8 +202,7 @@ namespace MoreExcel
             var response = GetClient(UriValidateUser).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var properties = new RegAppUserProperties(response.Content);
-                return properties;
+                return new RegAppUserProperties(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -223,8 +221,7 @@ namespace MoreExcel
             var response = GetClient(UriUpdateTableSchema).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var obj = JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
-                return obj;
+                return JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -237,8 +234,7 @@ namespace MoreExcel
             var response = GetClient(UriTableHistory).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var obj = JsonConvert.DeserializeObject<List<RegTableHistoryLog>>(response.Content);
-                return obj;
+                return JsonConvert.DeserializeObject<List<RegTableHistoryLog>>(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -252,8 +248,7 @@ namespace MoreExcel
             var response = GetClient(UriPreloadTableSchema).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var obj = JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
-                return obj;
+                return JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -266,8 +261,7 @@ namespace MoreExcel
             var response = GetClient(UriGetTableInfo).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var obj = JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
-                return obj;
+                return JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -282,13 +276,12 @@ namespace MoreExcel
             request.AddParameter("bookname", bookname);
             request.AddParameter("sheetname", sheetname);
             request.Method = Method.POST;
-            var response = GetClient(UriGetTableInfo2).Execute(request);
+            var response = GetClient(UriTryTableInfo).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var obj = JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
-                return obj;
+                return JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
             }
-            else if (Isdisconnected(response))
+            else if (IsDisconnected(response))
                 throw new ApplicationException();
 
             NotGoodResponseHandler(response);
@@ -304,8 +297,7 @@ namespace MoreExcel
             var response = GetClient(UriRenameTableInfo).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var obj = JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
-                return obj;
+                return JsonConvert.DeserializeObject<RegTableInfo>(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -330,8 +322,7 @@ namespace MoreExcel
             var response = GetClient(UriGetTableSimpleList).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var obj = JsonConvert.DeserializeObject<List<RegTableInfo>>(response.Content);
-                return obj;
+                return JsonConvert.DeserializeObject<List<RegTableInfo>>(response.Content);
             }
             NotGoodResponseHandler(response);
             return null;
@@ -358,8 +349,7 @@ namespace MoreExcel
             var response = GetClient(UriBeginEditData).Execute(request);
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                string ver= response.Content;
-                if (ver == "OK")
+                if (response.Content == "OK")
                     return 1;
                 else
                 {
@@ -369,7 +359,7 @@ namespace MoreExcel
                     return Tuple.Create<UpObject, long>(UpObject.Parse(jarr[0].ToString()), long.Parse(jarr[1].ToString()));
                 }
             }
-            else if (Isdisconnected(response))
+            else if (IsDisconnected(response))
                 return 2;
 
             NotGoodResponseHandler(response);
@@ -393,7 +383,7 @@ namespace MoreExcel
                 // Throws FormatException if the 200 body is not an integer.
                 return long.Parse(response.Content);
             }
-            else if (Isdisconnected(response))
+            else if (IsDisconnected(response))
                 return -2;
 
             NotGoodResponseHandler(response);
@@ -427,8 +417,7 @@ namespace MoreExcel
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 var jarr = JArray.Parse(response.Content);
-                var obj = Tuple.Create<UpObject, long>(UpObject.Parse(jarr[0].ToString()), long.Parse(jarr[1].ToString()));
-                return obj;
+                return Tuple.Create<UpObject, long>(UpObject.Parse(jarr[0].ToString()), long.Parse(jarr[1].ToString()));
             }
             NotGoodResponseHandler(response);
             return Tuple.Create<UpObject, long>(null, logv);
