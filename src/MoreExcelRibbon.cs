@@ -244,7 +244,7 @@ namespace MoreExcel
             RegWorksheet sheet = Globals.ThisAddIn.CurrentSheet;
             if (sheet != null)
             {
-                sheet.HightlightEditArea();
+                sheet.HighlightEditArea();
             }
         }
 

@@ -54,7 +54,7 @@ namespace MoreExcel
         }
 
         /// <summary>
-        /// One action {"a","c","v"} as LoadDataFromRemote2 applies it: for XlModify v is the
+        /// One action {"a","c","v"} as ApplyRemoteChanges applies it: for XlModify v is the
         /// cell's value or the block's 2-D array, else the number of rows or columns. The edited
         /// cells' merges, colours and font sizes that changed go into their lists.
         /// </summary>
@@ -175,7 +175,7 @@ namespace MoreExcel
             Tuple<UpObject, Int64> behind = begin as Tuple<UpObject, Int64>;
             if (behind != null)
             {
-                LoadDataFromRemote2(behind);
+                ApplyRemoteChanges(behind);
             }
             long version;
             if (behind != null || (int)begin == 1)

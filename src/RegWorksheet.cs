@@ -67,7 +67,7 @@ namespace MoreExcel
                     {
                         return (string)item.Value;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         return string.Empty;
                     }
@@ -96,7 +96,7 @@ namespace MoreExcel
         /// <summary>
         /// Removes every property with this name, not just the first one.
         /// </summary>
-        public static void DekSheetProperty(Worksheet _ws, string itemkey)
+        public static void DelSheetProperty(Worksheet _ws, string itemkey)
         {
             foreach (Microsoft.Office.Interop.Excel.CustomProperty item in _ws.CustomProperties)
             {
@@ -111,8 +111,8 @@ namespace MoreExcel
         /// </summary>
         public static void ClearSheetProperties(Worksheet _ws)
         {
-            DekSheetProperty(_ws, RegWorksheet.WSID);
-            DekSheetProperty(_ws, RegWorksheet.EDITAREA);
+            DelSheetProperty(_ws, RegWorksheet.WSID);
+            DelSheetProperty(_ws, RegWorksheet.EDITAREA);
         }
 
         public RegWorksheet(Worksheet _ws, RegTableInfo _info)
@@ -144,8 +144,7 @@ namespace MoreExcel
                 actions = JArray.Parse(jsonstr);
                 // The Yes/No result is ignored. The stored actions are kept whatever the user
                 // answers.
-                bool flag = actions.Count > 0;
-                if (flag)
+                if (actions.Count > 0)
                 {
                     System.Windows.Forms.MessageBox.Show(Properties.Resources.Hint_saved_forupdate_content, Properties.Resources.Hint_saved_forupdate_title, MessageBoxButtons.YesNo);
                 }
@@ -153,7 +152,7 @@ namespace MoreExcel
         }
         private void DeleteREGOBJ()
         {
-            RegWorksheet.DekSheetProperty(this.ws, RegWorksheet.REGOBJECT);
+            RegWorksheet.DelSheetProperty(this.ws, RegWorksheet.REGOBJECT);
         }
         private void SaveREGOBJ()
         {
@@ -189,13 +188,13 @@ namespace MoreExcel
         {
             var curv = GetLogVersion();
             var result = RegClient.GetInstance().ReloadSheetDataOrSync(Wsid, curv);
-            LoadDataFromRemote2(result);
+            ApplyRemoteChanges(result);
         }
         /// <summary>
         /// Item1 holds the changes to apply and may be null, in which case only the new-version
         /// toast is shown. Item2 is the version reached, which is stored as MAXV after the update.
         /// </summary>
-        private void LoadDataFromRemote2(Tuple<UpObject, Int64> result)
+        private void ApplyRemoteChanges(Tuple<UpObject, Int64> result)
         {
             // Excel rejects object-model writes while a cell is being edited, so the update is
             // abandoned before anything is changed.
@@ -212,7 +211,7 @@ namespace MoreExcel
                 // they are applied, or have failed.
                 Globals.ThisAddIn.Application.Interactive = false;
             }
-            catch (COMException ex)
+            catch (COMException)
             {
                 System.Windows.Forms.MessageBox.Show(Properties.Resources.Err_excelInEditMode, Properties.Resources.Hint_updatetable_title);
                 return;
@@ -364,7 +363,7 @@ namespace MoreExcel
             this.Protect(true);
             Globals.Ribbons.MoreExcelRibbon.UpdateButtonsBySheet(Globals.ThisAddIn.CurrentSheet);
         }
-        public void HightlightEditArea()
+        public void HighlightEditArea()
         {
             Range EditArea = this.Info.GetEditAreaRange(this.ws);
             if (null != EditArea)

@@ -78,7 +78,7 @@ namespace MoreExcel {
                         if (tinfo != null) { // cached for offline mode
                             RegCache.SaveInfoCache(tinfo);
                         }
-                    } catch (System.ApplicationException) { // offline or netword exception
+                    } catch (System.ApplicationException) { // offline or network exception
                         tinfo = MoreExcel.abs.RegCache.GetInfoCache(_wb.Name, _ws.Name);
                     }
                 } else { // only clear properties
