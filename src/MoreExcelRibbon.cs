@@ -60,22 +60,22 @@ namespace MoreExcel
         public void UpdateButtonsBySheet(RegWorksheet newsheet)
         {
             // UserProperties is null while signed out, which disables every sheet action below.
-            bool flag = Globals.ThisAddIn.UserProperties != null;
-            bool flag2 = flag && (newsheet != null);
+            bool signedin = Globals.ThisAddIn.UserProperties != null;
+            bool synced = signedin && (newsheet != null);
             // Upload is allowed when signed in and either no sheet is registered yet (a new sheet
             // can be submitted) or the current user owns the registered sheet.
-            bool flag3 = flag && (!flag2 || (newsheet.Info.Owner_id == Globals.ThisAddIn.UserProperties.Me.uid));
+            bool canUpload = signedin && (!synced || (newsheet.Info.Owner_id == Globals.ThisAddIn.UserProperties.Me.uid));
             // Share needs a registered sheet owned by the current user; an unregistered sheet
             // never enables it.
-            bool flag4 = flag && (flag2 && (newsheet.Info.Owner_id == Globals.ThisAddIn.UserProperties.Me.uid));
-            this.btn_upload.Enabled = flag3;
-            this.btn_share.Enabled = flag4;
-            this.btn_refresh.Enabled = flag2;
-            this.Btn_history.Enabled = flag2;
-            this.cb_highlightEdit.Enabled = flag2;
-            // The owner lookup below is reached only when signed in, since the sheet-dependent
-            // flag already requires that.
-            if (flag2)
+            bool canShare = signedin && (synced && (newsheet.Info.Owner_id == Globals.ThisAddIn.UserProperties.Me.uid));
+            this.btn_upload.Enabled = canUpload;
+            this.btn_share.Enabled = canShare;
+            this.btn_refresh.Enabled = synced;
+            this.Btn_history.Enabled = synced;
+            this.cb_highlightEdit.Enabled = synced;
+            // The owner lookup below is reached only when signed in, since synced already
+            // requires that.
+            if (synced)
             {
                 this.btn_refresh.Label = string.Format("更新【{0}】V{1}", newsheet.Info.Name, newsheet.GetLogVersion().ToString());
                 this.btn_refresh.ScreenTip = "表格信息";
@@ -122,12 +122,12 @@ namespace MoreExcel
         public void ActiveButtons()
         {
             RegAppUserProperties userProperties = Globals.ThisAddIn.UserProperties;
-            bool flag = userProperties != null;
+            bool signedin = userProperties != null;
             foreach (RibbonControl control in this.group1.Items)
             {
-                control.Enabled = flag;
+                control.Enabled = signedin;
             }
-            this.btn_login.Label = flag ? ("当前用户：" + userProperties.Me.Name) : Properties.Resources.Menu_btn_Login;
+            this.btn_login.Label = signedin ? ("当前用户：" + userProperties.Me.Name) : Properties.Resources.Menu_btn_Login;
         }
 
         private void btn_login_Click(object sender, RibbonControlEventArgs e)
@@ -250,9 +250,7 @@ namespace MoreExcel
 
         private void btn_share_Click(object sender, RibbonControlEventArgs e)
         {
-            RegWorksheet sheet = Globals.ThisAddIn.CurrentSheet;
-            SharePwdWin win = new SharePwdWin();
-            win.ShowDialog();
+            new SharePwdWin().ShowDialog();
         }
 
         private void btn_dispose_Click(object sender, RibbonControlEventArgs e)
