@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -49,7 +48,7 @@ namespace MoreExcel
         #region 自定义事件
         private void tb_userrights_DataSourceChanged(object sender, EventArgs e)
         {
-            foreach (DataGridViewRow ce in ((IEnumerable)tb_userrights.Rows)) 
+            foreach (DataGridViewRow ce in tb_userrights.Rows)
             {
                 RegAccount ra = ce.DataBoundItem as RegAccount;
                 ce.HeaderCell.Value = ra.FullName;
@@ -77,8 +76,7 @@ namespace MoreExcel
         {
             // Header cells report an index of -1.
             if (e.RowIndex < 0 || e.ColumnIndex < 0) return;
-            var cell = tb_userrights.Rows[e.RowIndex].Cells;
-            var c = cell[e.ColumnIndex];
+            var c = tb_userrights.Rows[e.RowIndex].Cells[e.ColumnIndex];
             if (c is DataGridViewTextBoxCell)
             {
                 var editbox = c as DataGridViewTextBoxCell;
@@ -106,8 +104,7 @@ namespace MoreExcel
         private void tb_userrights_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex < 0 || e.ColumnIndex < 0) return;
-            var cell = tb_userrights.Rows[e.RowIndex].Cells;
-            var c = cell[e.ColumnIndex];
+            var c = tb_userrights.Rows[e.RowIndex].Cells[e.ColumnIndex];
             if (c is DataGridViewCheckBoxCell)
             {
                 // A checkbox edit is committed on click, so CellValueChanged fires at once and not
@@ -118,8 +115,7 @@ namespace MoreExcel
         private void tb_userrights_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex < 0 || e.ColumnIndex < 0) return;
-            var cell = tb_userrights.Rows[e.RowIndex].Cells;
-            var c = cell[e.ColumnIndex];
+            var c = tb_userrights.Rows[e.RowIndex].Cells[e.ColumnIndex];
             if (c is DataGridViewCheckBoxCell)
             {
                 RegAccountMore ra = c.OwningRow.DataBoundItem as RegAccountMore;
@@ -157,24 +153,24 @@ namespace MoreExcel
             if (!this.Validate()) return;
             
             //设置对象
-            List<RegTableRightDef> jsonObject = new List<RegTableRightDef>();
+            List<RegTableRightDef> rights = new List<RegTableRightDef>();
             var dataSource = tb_userrights.DataSource as List<RegAccountMore>;
             //取出并构造新列表
             if (dataSource != null)
             {
                 // Only accounts marked visible are uploaded. A null area becomes an empty string
                 // and the others are trimmed.
-                foreach (RegAccountMore k in dataSource.Where(x=>x.Bsee).ToList())
+                foreach (RegAccountMore account in dataSource.Where(x=>x.Bsee).ToList())
                 {
-                    RegTableRightDef kk = new RegTableRightDef();
-                    kk.uid = k.uid;
-                    kk.edit = k.EditArea == null ? string.Empty : k.EditArea.Trim();
-                    kk.unvisi = k.UnvisiArea == null ? string.Empty : k.UnvisiArea.Trim();
-                    jsonObject.Add(kk);
+                    RegTableRightDef right = new RegTableRightDef();
+                    right.uid = account.uid;
+                    right.edit = account.EditArea == null ? string.Empty : account.EditArea.Trim();
+                    right.unvisi = account.UnvisiArea == null ? string.Empty : account.UnvisiArea.Trim();
+                    rights.Add(right);
                 }
             }
             // At least one account must be able to see the sheet.
-            if (jsonObject.Count <= 0)
+            if (rights.Count <= 0)
             {
                 MessageBox.Show(Properties.Resources.TB_ERR_ONEVISIBLE, Properties.Resources.Control_upload_title);
                 return;
@@ -186,7 +182,7 @@ namespace MoreExcel
                 , MessageBoxButtons.OKCancel) == DialogResult.Cancel) return;
 
             // 开始更改
-            RegTableInfo rti = RegClient.GetInstance().UpdateTableSchema(dbpwd, jsonObject, bookname, sheetname);
+            RegTableInfo rti = RegClient.GetInstance().UpdateTableSchema(dbpwd, rights, bookname, sheetname);
             // A null result leaves local schema info and the workbook untouched. The save happens
             // only after the server returns.
             if (rti != null)
