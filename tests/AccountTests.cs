@@ -19,7 +19,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J2_signing_in_enables_the_sync_group_and_names_the_user()
+        public void signing_in_enables_the_sync_group_and_names_the_user()
         {
             Start(null, "login.xlsx");
             Assert.False(SyncEnabled());
@@ -29,7 +29,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J2_a_wrong_password_or_a_blank_field_leaves_the_user_signed_out()
+        public void a_wrong_password_or_a_blank_field_leaves_the_user_signed_out()
         {
             Start(null, "login2.xlsx");
             Assert.False(SignIn("张三", "nope"));
@@ -47,7 +47,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J3_the_account_window_shows_the_company_and_signs_out()
+        public void the_account_window_shows_the_company_and_signs_out()
         {
             Start("李四", "account.xlsx");
             Ui(() =>
@@ -63,7 +63,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J1_a_saved_session_is_signed_in_again_at_start()
+        public void a_saved_session_is_signed_in_again_at_start()
         {
             Start("王五", "restore.xlsx");
             Launch("restore.xlsx");

@@ -10,7 +10,7 @@ namespace MoreExcel.Tests
     public class PaneTests
     {
         [Fact]
-        public void J11_the_history_pane_lists_each_version_with_the_user_name()
+        public void the_history_pane_lists_each_version_with_the_user_name()
         {
             var sheet = SheetTests.Owned("history.xlsx", out var excel);
             Ui(() => excel.UserEdit(excel.ActiveSheet, "C4", "新"));
@@ -28,7 +28,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J12_the_share_window_shows_the_server_code_and_a_new_one_on_request()
+        public void the_share_window_shows_the_server_code_and_a_new_one_on_request()
         {
             var sheet = SheetTests.Owned("share.xlsx", out var excel);
             string code = null, link = null, renewed = null;

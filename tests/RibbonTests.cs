@@ -11,7 +11,7 @@ namespace MoreExcel.Tests
     public class RibbonTests
     {
         [Fact]
-        public void J13_cancel_receive_shows_its_notice()
+        public void cancel_receive_shows_its_notice()
         {
             Start("张三", "dispose.xlsx");
             Ui(() => Ribbon.btn_dispose.PerformClick());
@@ -19,14 +19,14 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J14_the_help_address_follows_the_server_setting()
+        public void the_help_address_follows_the_server_setting()
         {
             Start(null, "help.xlsx");
             Assert.Equal("http://127.0.0.1:" + Link.Port + "/portfoliotype/moreexcel/", RegClient.URI_HELPONLINE);
         }
 
         [Fact]
-        public void J15_a_newer_published_version_is_taken_and_then_reported_as_the_newest()
+        public void a_newer_published_version_is_taken_and_then_reported_as_the_newest()
         {
             Start(null, "update.xlsx");
             string deployment = Path.Combine(Root, "deployment");

@@ -26,7 +26,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J4_a_matching_sheet_lights_the_ribbon_an_unmatched_one_is_cleared_and_offline_the_cache_is_used()
+        public void a_matching_sheet_lights_the_ribbon_an_unmatched_one_is_cleared_and_offline_the_cache_is_used()
         {
             Owned("match.xlsx", out var excel);
             excel = Start("李四", "match.xlsx");
@@ -70,7 +70,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J5_saving_the_settings_registers_the_sheet_with_its_rights_and_protects_it()
+        public void saving_the_settings_registers_the_sheet_with_its_rights_and_protects_it()
         {
             var sheet = Owned("settings.xlsx", out var excel);
             var info = Ui(() => RegClient.GetInstance().PreloadTableSchema(sheet.Wsid));
@@ -87,7 +87,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J5_an_unsaved_book_a_blank_password_or_no_visible_user_is_refused()
+        public void an_unsaved_book_a_blank_password_or_no_visible_user_is_refused()
         {
             var excel = Start("张三", "refuse.xlsx");
             Ui(() => excel.Workbooks.Add());
@@ -103,7 +103,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J5_the_area_typed_into_the_input_box_goes_into_the_cell_and_a_cancel_changes_nothing()
+        public void the_area_typed_into_the_input_box_goes_into_the_cell_and_a_cancel_changes_nothing()
         {
             var excel = Start("张三", "inputbox.xlsx");
             var pane = Ui(() => new EhTemplateControl());
@@ -119,7 +119,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J9_showing_the_editable_area_selects_it()
+        public void showing_the_editable_area_selects_it()
         {
             Owned("area.xlsx", out var excel);
             Ui(() => Ribbon.cb_highlightEdit.PerformClick());
@@ -127,7 +127,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J10_the_table_list_filters_renames_freezes_deletes_and_exports()
+        public void the_table_list_filters_renames_freezes_deletes_and_exports()
         {
             var sheet = Owned("tables.xlsx", out var excel);
             Ui(() => Ribbon.btn_download.PerformClick());

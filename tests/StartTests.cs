@@ -10,7 +10,7 @@ namespace MoreExcel.Tests
     public class StartTests
     {
         [Fact]
-        public void J1_the_host_loads_the_ribbon_signed_out_with_the_version_in_the_tray()
+        public void the_host_loads_the_ribbon_signed_out_with_the_version_in_the_tray()
         {
             var excel = Start(null, "start.xlsx");
             Ui(() =>

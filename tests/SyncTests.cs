@@ -13,7 +13,7 @@ namespace MoreExcel.Tests
             Ui(() => RegClient.GetInstance().ReloadSheetDataOrSync(sheet.Wsid, version)).Item1.values;
 
         [Fact]
-        public void J6_an_edit_in_my_area_goes_up_one_outside_is_undone_and_offline_edits_wait_in_the_workbook()
+        public void an_edit_in_my_area_goes_up_one_outside_is_undone_and_offline_edits_wait_in_the_workbook()
         {
             var sheet = SheetTests.Owned("edit.xlsx", out var excel);
             var ws = Ui(() => excel.ActiveSheet);
@@ -50,7 +50,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J6_an_edit_of_a_frozen_table_is_refused_and_kept_in_the_workbook()
+        public void an_edit_of_a_frozen_table_is_refused_and_kept_in_the_workbook()
         {
             var sheet = SheetTests.Owned("frozen.xlsx", out var excel);
             var ws = Ui(() => excel.ActiveSheet);
@@ -68,7 +68,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J7_refresh_applies_the_others_changes_once_and_stores_the_version()
+        public void refresh_applies_the_others_changes_once_and_stores_the_version()
         {
             var sheet = SheetTests.Owned("refresh.xlsx", out var excel);
             var ws = Ui(() => excel.ActiveSheet);
@@ -100,7 +100,7 @@ namespace MoreExcel.Tests
         }
 
         [Fact]
-        public void J8_the_check_box_runs_the_timer_whose_tick_refreshes_the_sheet()
+        public void the_check_box_runs_the_timer_whose_tick_refreshes_the_sheet()
         {
             var sheet = SheetTests.Owned("auto.xlsx", out var excel);
             var timer = Ui(() => Field<System.Windows.Forms.Timer>(Ribbon, "timer_autoupdate"));
