@@ -160,7 +160,10 @@ namespace Microsoft.Office.Interop.Excel
 
         public Workbook Open(string Filename)
         {
-            var wb = new Workbook(app, new XLWorkbook(Filename), Path.GetFullPath(Filename));
+            // ClosedXML copies its source over the file it saves to unless the two paths are
+            // written alike, so it is given the full path that Save uses.
+            string fullName = Path.GetFullPath(Filename);
+            var wb = new Workbook(app, new XLWorkbook(fullName), fullName);
             List.Add(wb);
             app.Activate(wb, true);
             return wb;
