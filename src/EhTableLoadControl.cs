@@ -142,7 +142,7 @@ namespace MoreExcel
                         {
                             if (e1.Error != null)
                             {
-                                Globals.Ribbons.MoreExcelRibbon.Toast(MoreExcel.Properties.Resources.Server_error_title, e1.Error.Message, ToolTipIcon.Error);
+                                RegClient.GetInstance().NotifyServerError(e1.Error.Message);
                             }
                             else if((bool)e1.Result)
                             {
@@ -185,7 +185,7 @@ namespace MoreExcel
                         {
                             if (e1.Error != null)
                             {
-                                Globals.Ribbons.MoreExcelRibbon.Toast(MoreExcel.Properties.Resources.Server_error_title, e1.Error.Message, ToolTipIcon.Error);
+                                RegClient.GetInstance().NotifyServerError(e1.Error.Message);
                                 return;
                             }
                             RegTableInfo linfo = e1.Result as RegTableInfo;

@@ -95,7 +95,7 @@ namespace MoreExcel
             return macAddress;
         }
 
-        private void NotifyServerError(string content)
+        internal void NotifyServerError(string content)
         {
             Globals.Ribbons.MoreExcelRibbon.Toast(Properties.Resources.Server_error_title, content, ToolTipIcon.Error);
         }
